@@ -21,7 +21,7 @@ namespace NewtonCradle
 
         protected override void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e)
         {
-            if (e.NavigationMode != System.Windows.Navigation.NavigationMode.New)
+            if (e.NavigationMode != System.Windows.Navigation.NavigationMode.Back)
             {
                 //Save most recent hex
                 State["PickAColor.HexColor"] = Picker.HexColor.Text;
