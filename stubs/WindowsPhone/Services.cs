@@ -111,7 +111,7 @@ namespace System.IO.IsolatedStorage
         {
             get
             {
-                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "IsolatedStorage",
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "IsolatedStorage",
                     Application.Current.GetType().Assembly.GetName().Name, "ApplicationSettings.xml");
             }
         }
