@@ -78,7 +78,7 @@ namespace Phone
             KeyboardState keys = Keyboard.GetState();
             if (keys.IsKeyDown(Keys.Escape) && _lastKeys.IsKeyUp(Keys.Escape) && !App.RootFrame.BackKey())
                 Exit();
-            _tilt += (keys.IsKeyDown(Keys.Right) ? 0.03f : 0) - (keys.IsKeyDown(Keys.Left) ? 0.03f : 0);
+            _tilt += (keys.IsKeyDown(Keys.Right) ? 0.01f : 0) - (keys.IsKeyDown(Keys.Left) ? 0.01f : 0);
             Accelerometer.Reading = new Vector3(-(float)Math.Cos(_tilt), -(float)Math.Sin(_tilt), 0);
             _lastKeys = keys;
             base.Update(gameTime);
