@@ -124,7 +124,7 @@ public class PanelTests
     }
 
     [Fact]
-    public void TheSwitchesAreBoundBothWaysToTheOptionsAndDrawnWith()
+    public void TheSwitchesAreBoundBothWaysToTheOptionsAndDrawn()
     {
         Device.Run(() =>
         {
