@@ -161,11 +161,12 @@ namespace System.Windows
             if (Bindings.Count == 0)
                 return;
             object source = DataContext;
-            if (_source != source)
+            var notifier = source as INotifyPropertyChanged;
+            if (_source != notifier)
             {
                 if (_source != null)
                     _source.PropertyChanged -= Source_PropertyChanged;
-                _source = source as INotifyPropertyChanged;
+                _source = notifier;
                 if (_source != null)
                     _source.PropertyChanged += Source_PropertyChanged;
             }
