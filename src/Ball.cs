@@ -81,7 +81,7 @@ namespace NewtonCradle
             set
             {
                 _backgroundColor = value;
-                if ((_backgroundColor != null) && (_ballBackground == null))
+                if (_backgroundColor != null)
                 {
                     // "#ff3300ff"
                     Color newColor = new Color();
