@@ -68,7 +68,7 @@ namespace NewtonCradle
             }
             else if (e.PropertyName == "Mass")
             {
-                _mass = _ball.Mass;
+                _mass = _fixed ? float.PositiveInfinity : _ball.Mass;
                 _invMass = 1 / _mass;
             }
         }

@@ -39,6 +39,15 @@ public class PhysicsTests
             Assert.Equal(new Vector2(-100, 0), apart.Velocity);
             Assert.Equal(Vector2.Zero, other.Velocity);
             Assert.Equal(0, Hanging(300).Collision(Hanging(464)));
+
+            // A held sphere stays put whatever its mass is changed to: the other rebounds.
+            Sphere mover = Hanging(400), held = Hanging(464);
+            held.Fixed = true;
+            ((Ball)Device.Private(held, "_ball")).Mass = 2;
+            mover.Velocity = new Vector2(100, 0);
+            mover.Collision(held);
+            Assert.Equal(-100, mover.Velocity.X, 3);
+            Assert.Equal(Vector2.Zero, held.Velocity);
         });
     }
 
