@@ -21,7 +21,7 @@ public static class Catenary
             return (2 * Math.Sinh(dx / (2 * a0)) - dx * Math.Cosh(dx / (2 * a0)) / a0);
         };
 
-        double initGuess = dx / L;
+        double initGuess = dx / (4 * Math.Log(2 * Math.Sqrt(L * L - dy * dy) / dx));
         double solvedA0 = SolveNumerically(f, df, initGuess, tolerance, 200.0);
 
         double a0sol = solvedA0;
