@@ -74,7 +74,7 @@ public class EditBallTests
             Assert.Equal(new Microsoft.Xna.Framework.Color(255, 51, 0), Device.Private(Device.Sphere(page, 2), "_color"));
             Assert.Equal(System.Windows.Media.Colors.White, ((System.Windows.Media.SolidColorBrush)App.Balls[2].BallForeground).Color);
 
-            // A colour set again, as the kept settings set it, replaces the picked one.
+            // A colour set again replaces the picked one.
             App.Balls[2].BackgroundColor = "#FF00FF00";
             Assert.Equal(new Microsoft.Xna.Framework.Color(0, 255, 0), Device.Private(Device.Sphere(page, 2), "_color"));
         });

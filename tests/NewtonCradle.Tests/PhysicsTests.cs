@@ -87,7 +87,7 @@ public class PhysicsTests
         Assert.Equal(260, f(250), 2);
         Assert.True(f(175) < 260, "the rope sags below both ends");
 
-        // A rope longer than sinh can take at the first guess still hangs from both ends.
+        // A rope too long for sinh at a first guess of dx / L still hangs from both ends.
         f = Catenary.Generate(0, 3000, 1500, 3000, 2000);
         Assert.Equal(3000, f(0), 2);
         Assert.Equal(3000, f(1500), 2);
