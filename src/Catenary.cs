@@ -22,9 +22,7 @@ public static class Catenary
         };
 
         double initGuess = dx / (4 * Math.Log(2 * Math.Sqrt(L * L - dy * dy) / dx));
-        double solvedA0 = SolveNumerically(f, df, initGuess, tolerance, 200.0);
-
-        double a0sol = solvedA0;
+        double a0sol = SolveNumerically(f, df, initGuess, tolerance, 200.0);
 
         double Sx = 0.5 * (a0sol * Math.Log((L + dy) / (L - dy)) - dx);
 
