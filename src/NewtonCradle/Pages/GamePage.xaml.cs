@@ -148,7 +148,7 @@ namespace NewtonCradle
                 }
 
                 System.Windows.Media.Color bgColor = (System.Windows.Media.Color)System.Windows.Application.Current.Resources["PhoneBackgroundColor"];
-                _backgroundColor = Color.FromNonPremultiplied((int)bgColor.R, (int)bgColor.G, (int)bgColor.B, 255);
+                _backgroundColor = Color.FromNonPremultiplied(bgColor.R, bgColor.G, bgColor.B, 255);
 
                 _contentManager = (System.Windows.Application.Current as App).Content;
 
@@ -211,9 +211,9 @@ namespace NewtonCradle
                 // x is flipped as per accelerometer coordinate matrix: http://msdn.microsoft.com/en-us/library/hh202969.aspx
                 if (Math.Abs(gravity.Y) > 0.08f)
                 {
-                    x = (float)gravity.Y;
+                    x = gravity.Y;
                 }
-                y = (float)gravity.X;
+                y = gravity.X;
             }
 
             Vector2 direction = new Vector2(x, y);
