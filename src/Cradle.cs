@@ -140,20 +140,20 @@ namespace NewtonCradle
                 float P1x = Position.X, P1y = 480f - Position.Y;
                 float P2x = TetherPosition.X, P2y = 480f - TetherPosition.Y;
 
-                float _gt1 = 1, _gt0 = 0;
+                float gravityCos = 1, gravitySin = 0;
 
                 if (Cradle.Gravity != Vector2.UnitY)
                 {
                     double gravityAngle = Math.Atan2(Cradle.Gravity.Y, Cradle.Gravity.X) - Math.PI / 2;
-                    _gt1 = (float)Math.Cos(gravityAngle);
-                    _gt0 = (float)Math.Sin(gravityAngle);
+                    gravityCos = (float)Math.Cos(gravityAngle);
+                    gravitySin = (float)Math.Sin(gravityAngle);
 
-                    float tmp = P1x * _gt1 - P1y * _gt0;
-                    P1y = P1x * _gt0 + P1y * _gt1;
+                    float tmp = P1x * gravityCos - P1y * gravitySin;
+                    P1y = P1x * gravitySin + P1y * gravityCos;
                     P1x = tmp;
 
-                    tmp = P2x * _gt1 - P2y * _gt0;
-                    P2y = P2x * _gt0 + P2y * _gt1;
+                    tmp = P2x * gravityCos - P2y * gravitySin;
+                    P2y = P2x * gravitySin + P2y * gravityCos;
                     P2x = tmp;
                 }
 
@@ -182,8 +182,8 @@ namespace NewtonCradle
 
                     if (Cradle.Gravity != Vector2.UnitY)
                     {
-                        float tmp = x * _gt1 + y * _gt0;
-                        y = -x * _gt0 + y * _gt1;
+                        float tmp = x * gravityCos + y * gravitySin;
+                        y = -x * gravitySin + y * gravityCos;
                         x = tmp;
                     }
 
